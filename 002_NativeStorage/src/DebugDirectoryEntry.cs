@@ -1,0 +1,35 @@
+namespace Native.Storage
+{
+
+    internal sealed class DebugDirectoryEntry
+    {
+        internal uint Characteristics;
+        internal string Name;
+        internal ushort MajorVersion;
+        internal uint SizeOfData;
+        internal uint PointerToRawData;
+
+        /// <summary>
+        /// Reads four 32-bit values, two 16-bit values and a terminated string, in that fixed
+        /// order; fields are then copied to their members.
+        /// </summary>
+        internal DebugDirectoryEntry(ByteReader reader, out uint sequence)
+        {
+            Metadata header = default(Metadata);
+            reader.ReadUInt32(out header.Generation);
+            reader.ReadUInt32(out header.Sequence);
+            reader.ReadUInt32(out header.Offset);
+            reader.ReadUInt16(out header.Major);
+            reader.ReadUInt16(out header.Code);
+            reader.ReadCString(out header.Title);
+
+            Characteristics = header.Generation;
+            Name = header.Title;
+            MajorVersion = header.Code;
+            // SizeOfData takes the first 16-bit value, and MajorVersion takes the second one.
+            SizeOfData = header.Major;
+            PointerToRawData = header.Offset;
+            sequence = header.Sequence;
+        }
+    }
+}
