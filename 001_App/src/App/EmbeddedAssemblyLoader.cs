@@ -47,7 +47,7 @@ namespace App
                 return null;
             }
             Stream stream = executingAssembly.GetManifestResourceStream(resourceName);
-            byte[] rawAssembly = StreamHelper.ReadBytes(97L, stream);
+            byte[] rawAssembly = ResourceDecoder.DecodeResource(97L, stream);
             return Assembly.Load(rawAssembly);
         }
 

@@ -19,7 +19,7 @@ namespace App
                 byte[] utf8 = Convert.FromBase64String(key);
                 string value = System.Text.Encoding.UTF8.GetString(utf8, 0, utf8.Length);
                 Stream manifestResourceStream = System.Reflection.Assembly.GetExecutingAssembly().GetManifestResourceStream(value);
-                StringPool.poolBytes = StreamHelper.ReadBytes(97L, manifestResourceStream);
+                StringPool.poolBytes = ResourceDecoder.DecodeResource(97L, manifestResourceStream);
             }
         }
         internal static readonly byte[] poolBytes;
