@@ -10,7 +10,7 @@ namespace Native.Storage
         internal uint PointerToRawData;
 
         /// <summary>
-        /// Reads four 32-bit values, two 16-bit values and a terminated string, in that fixed
+        /// Reads three 32-bit values, two 16-bit values and a terminated string, in that fixed
         /// order; fields are then copied to their members.
         /// </summary>
         internal DebugDirectoryEntry(ByteReader reader, out uint sequence)
@@ -25,9 +25,8 @@ namespace Native.Storage
 
             Characteristics = header.Generation;
             Name = header.Title;
-            MajorVersion = header.Code;
-            // SizeOfData takes the first 16-bit value, and MajorVersion takes the second one.
-            SizeOfData = header.Major;
+            MajorVersion = header.Major;
+            SizeOfData = header.Code;
             PointerToRawData = header.Offset;
             sequence = header.Sequence;
         }
