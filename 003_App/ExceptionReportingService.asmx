@@ -1,0 +1,1 @@
+<%@ WebService Class="LogicNP.CryptoObfuscator.ExceptionReportingService, 003_App" %>
