@@ -47,9 +47,9 @@ namespace LogicNP.CryptoObfuscator
 			{
                 string path = GetReportPath(reportid, projectid);
 				
+				byte[] b = Convert.FromBase64String(data);
 				using (FileStream output = new FileStream(path, FileMode.Create, FileAccess.Write))
 				{
-					byte[] b = Convert.FromBase64String(data);
 					output.Write(b, 0, b.Length);
 				}
 			}
