@@ -54,74 +54,70 @@ namespace Native.Storage
 	[ComImport]
 	[Guid ("BA3FEE4C-ECB9-4e41-83B7-183FA41CD859")]
 	[InterfaceType (ComInterfaceType.InterfaceIsIUnknown)]
-	internal interface INativeDocument
+	internal interface IMetaDataEmit
 	{
 		/// <summary>
 		/// The default string marshalling for a COM interface method applies to every String
 		/// parameter below. Changing the marshalling attribute changes what the native side
 		/// receives.
 		/// </summary>
-		void SetTitle (String p0);
-		void SetNamedLabel (String p0, UInt32 p1);
-		void SetBuffer (IntPtr p0, UInt32 p1);
-		UInt32 GetItemCount (UInt32 p0);
-		UInt32 QueryRange (IntPtr p0, UInt32 p1, UInt32 p2, IntPtr p3);
-		UInt32 QueryRangeWithMode (IntPtr p0, UInt32 p1, UInt32 p2, IntPtr p3, UInt32 p4);
+		void SetModuleProps (String szName);
+		void Save (String szFile, UInt32 dwSaveFlags);
+		void SaveToStream (IntPtr pIStream, UInt32 dwSaveFlags);
+		UInt32 GetSaveSize (UInt32 fSave);
+		UInt32 DefineTypeDef (IntPtr szTypeDef, UInt32 dwTypeDefFlags, UInt32 tkExtends, IntPtr rtkImplements);
+		UInt32 DefineNestedType (IntPtr szTypeDef, UInt32 dwTypeDefFlags, UInt32 tkExtends, IntPtr rtkImplements, UInt32 tdEncloser);
 		/// <summary>
 		/// Passed as a raw IUnknown pointer rather than a VARIANT or IDispatch. The In attribute
 		/// means changes the callee makes are not copied back.
 		/// </summary>
-		void AttachObject ([MarshalAs (UnmanagedType.IUnknown)] [In] Object p0);
-		UInt32 ReadBlock (UInt32 p0, IntPtr p1, UInt32 p2, IntPtr p3, UInt32 p4, UInt32 p5, UInt32 p6);
-		void MarkRegion (UInt32 p0, UInt32 p1, UInt32 p2);
-		UInt32 FindIndex (UInt32 p0, IntPtr p1);
-		UInt32 OpenItem (IntPtr p0, IntPtr p1, UInt32 p2, ItemIdentifier p3, UInt32 p4, IntPtr p5);
-		UInt32 LookupName (UInt32 p0, String p1, IntPtr p2, UInt32 p3);
-		UInt32 OpenItemWithMode (IntPtr p0, IntPtr p1, UInt32 p2, ItemIdentifier p3, UInt32 p4, IntPtr p5, UInt32 p6);
-		UInt32 ResolvePath (UInt32 p0, String p1, UInt32 p2, UInt32 p3, UInt32 p4, UInt32 p5, UInt32 p6, IntPtr p7);
-		void ClearRegion (UInt32 p0, UInt32 p1, IntPtr p2, UInt32 p3);
-		void ReleaseHandle (UInt32 p0);
-		void ResetCursor (UInt32 p0, IntPtr p1, UInt32 p2);
-		void CloseItem (UInt32 p0);
-		UInt32 CountItems (UInt32 p0, UInt32 p1, IntPtr p2, UInt32 p3);
-		void SetPriority (UInt32 p0, UInt32 p1);
-		UInt32 ReadFlags (IntPtr p0, UInt32 p1);
-		UInt32 GetName (String p0);
-		void SetOwner (UInt32 p0, UInt32 p1);
-		UInt32 GetStatus (IntPtr p0, UInt32 p1);
-		void ApplyFilter (IntPtr p0, UInt32 p1);
-		UInt32 FindText (String p0, UInt32 p1);
-		void SetMarker (UInt32 p0);
-		void CopyRegion (UInt32 p0, UInt32 p1, UInt32 p2, UInt32 p3);
-		void WriteRegion (UInt32 p0, UInt32 p1, UInt32 p2, IntPtr p3);
-		void WriteRegionWithMeta (UInt32 p0, UInt32 p1, UInt32 p2, UInt32 p3, UInt32 p4, UInt32 p5, IntPtr p6);
-		UInt32 ReadRegion (UInt32 p0, UInt32 p1, IntPtr p2, UInt32 p3);
-		void SetNamedValue (UInt32 p0, UInt32 p1, String p2, UInt32 p3);
-		void SetNamedValueAlt (UInt32 p0, UInt32 p1, String p2, UInt32 p3);
-		void FlushItem (UInt32 p0);
-		UInt32 ReadRegionAlt (UInt32 p0, UInt32 p1, IntPtr p2, UInt32 p3);
-		void WriteCursor (UInt32 p0, IntPtr p1, UInt32 p2);
-		UInt32 CreateItem (UInt32 p0, String p1, UInt32 p2, IntPtr p3, UInt32 p4, UInt32 p5, IntPtr p6, UInt32 p7);
-		UInt32 CreateItemWithMeta (UInt32 p0, String p1, UInt32 p2, IntPtr p3, UInt32 p4, UInt32 p5, IntPtr p6, UInt32 p7, UInt32 p8, UInt32 p9, IntPtr p10);
-		UInt32 RenameItem (UInt32 p0, UInt32 p1, String p2, UInt32 p3, UInt32 p4, IntPtr p5, UInt32 p6);
-		void CommitRange (UInt32 p0, UInt32 p1, UInt32 p2, IntPtr p3, UInt32 p4);
-		void CommitRangeWithMeta (UInt32 p0, UInt32 p1, UInt32 p2, IntPtr p3, UInt32 p4, UInt32 p5, UInt32 p6, IntPtr p7);
-		void SetNamedRange (UInt32 p0, String p1, UInt32 p2, UInt32 p3, IntPtr p4, UInt32 p5);
-		UInt32 GetRegionSize (UInt32 p0, IntPtr p1, UInt32 p2);
-		void AttachHandle ([MarshalAs (UnmanagedType.IUnknown)] Object p0);
+		void SetHandler ([MarshalAs (UnmanagedType.IUnknown)] [In] Object pUnk);
+		UInt32 DefineMethod (UInt32 td, IntPtr szName, UInt32 dwMethodFlags, IntPtr pvSigBlob, UInt32 cbSigBlob, UInt32 ulCodeRVA, UInt32 dwImplFlags);
+		void DefineMethodImpl (UInt32 td, UInt32 tkBody, UInt32 tkDecl);
+		UInt32 DefineTypeRefByName (UInt32 tkResolutionScope, IntPtr szName);
+		UInt32 DefineImportType (IntPtr pAssemImport, IntPtr pbHashValue, UInt32 cbHashValue, ItemIdentifier pImport, UInt32 tdImport, IntPtr pAssemEmit);
+		UInt32 DefineMemberRef (UInt32 tkImport, String szName, IntPtr pvSigBlob, UInt32 cbSigBlob);
+		UInt32 DefineImportMember (IntPtr pAssemImport, IntPtr pbHashValue, UInt32 cbHashValue, ItemIdentifier pImport, UInt32 mbMember, IntPtr pAssemEmit, UInt32 tkParent);
+		UInt32 DefineEvent (UInt32 td, String szEvent, UInt32 dwEventFlags, UInt32 tkEventType, UInt32 mdAddOn, UInt32 mdRemoveOn, UInt32 mdFire, IntPtr rmdOtherMethods);
+		void SetClassLayout (UInt32 td, UInt32 dwPackSize, IntPtr rFieldOffsets, UInt32 ulClassSize);
+		void DeleteClassLayout (UInt32 td);
+		void SetFieldMarshal (UInt32 tk, IntPtr pvNativeType, UInt32 cbNativeType);
+		void DeleteFieldMarshal (UInt32 tk);
+		UInt32 DefinePermissionSet (UInt32 tk, UInt32 dwAction, IntPtr pvPermission, UInt32 cbPermission);
+		void SetRVA (UInt32 md, UInt32 ulRVA);
+		UInt32 GetTokenFromSig (IntPtr pvSig, UInt32 cbSig);
+		UInt32 DefineModuleRef (String szName);
+		void SetParent (UInt32 mr, UInt32 tk);
+		UInt32 GetTokenFromTypeSpec (IntPtr pvSig, UInt32 cbSig);
+		void SaveToMemory (IntPtr pbData, UInt32 cbData);
+		UInt32 DefineUserString (String szString, UInt32 cchString);
+		void DeleteToken (UInt32 tkObj);
+		void SetMethodProps (UInt32 md, UInt32 dwMethodFlags, UInt32 ulCodeRVA, UInt32 dwImplFlags);
+		void SetTypeDefProps (UInt32 td, UInt32 dwTypeDefFlags, UInt32 tkExtends, IntPtr rtkImplements);
+		void SetEventProps (UInt32 ev, UInt32 dwEventFlags, UInt32 tkEventType, UInt32 mdAddOn, UInt32 mdRemoveOn, UInt32 mdFire, IntPtr rmdOtherMethods);
+		UInt32 SetPermissionSetProps (UInt32 tk, UInt32 dwAction, IntPtr pvPermission, UInt32 cbPermission);
+		void DefinePinvokeMap (UInt32 tk, UInt32 dwMappingFlags, String szImportName, UInt32 mrImportDLL);
+		void SetPinvokeMap (UInt32 tk, UInt32 dwMappingFlags, String szImportName, UInt32 mrImportDLL);
+		void DeletePinvokeMap (UInt32 tk);
+		UInt32 DefineCustomAttribute (UInt32 tkOwner, UInt32 tkCtor, IntPtr pCustomAttribute, UInt32 cbCustomAttribute);
+		void SetCustomAttributeValue (UInt32 pcv, IntPtr pCustomAttribute, UInt32 cbCustomAttribute);
+		UInt32 DefineField (UInt32 td, String szName, UInt32 dwFieldFlags, IntPtr pvSigBlob, UInt32 cbSigBlob, UInt32 dwCPlusTypeFlag, IntPtr pValue, UInt32 cchValue);
+		UInt32 DefineProperty (UInt32 td, String szProperty, UInt32 dwPropFlags, IntPtr pvSig, UInt32 cbSig, UInt32 dwCPlusTypeFlag, IntPtr pValue, UInt32 cchValue, UInt32 mdSetter, UInt32 mdGetter, IntPtr rmdOtherMethods);
+		UInt32 DefineParam (UInt32 md, UInt32 ulParamSeq, String szName, UInt32 dwParamFlags, UInt32 dwCPlusTypeFlag, IntPtr pValue, UInt32 cchValue);
+		void SetFieldProps (UInt32 fd, UInt32 dwFieldFlags, UInt32 dwCPlusTypeFlag, IntPtr pValue, UInt32 cchValue);
+		void SetPropertyProps (UInt32 pr, UInt32 dwPropFlags, UInt32 dwCPlusTypeFlag, IntPtr pValue, UInt32 cchValue, UInt32 mdSetter, UInt32 mdGetter, IntPtr rmdOtherMethods);
+		void SetParamProps (UInt32 pd, String szName, UInt32 dwParamFlags, UInt32 dwCPlusTypeFlag, IntPtr pValue, UInt32 cchValue);
+		UInt32 DefineSecurityAttributeSet (UInt32 tkObj, IntPtr rSecAttrs, UInt32 cSecAttrs);
+		void ApplyEditAndContinue ([MarshalAs (UnmanagedType.IUnknown)] Object pImport);
 		/// <summary>
-		/// The INativeDocument parameter is marshalled as an interface pointer to this same
+		/// The IMetaDataEmit parameter is marshalled as an interface pointer to this same
 		/// interface type.
 		/// </summary>
-		UInt32 OpenLinkedItem (IntPtr p0, IntPtr p1, UInt32 p2, ItemIdentifier p3, IntPtr p4, UInt32 p5, IntPtr p6, INativeDocument p7, IntPtr p8, UInt32 p9);
-		void SetLimits (UInt32 p0, UInt32 p1);
-		void SetCounters (UInt32 p0, UInt32 p1);
-		void BindObject (ItemIdentifier p0, IntPtr p1, [MarshalAs (UnmanagedType.IUnknown)] Object p2);
-		/// <summary>
-		/// This Dispose is only the last vtable slot. It is not IDisposable, so a using block will
-		/// not call it.
-		/// </summary>
-		void Dispose ();
+		UInt32 TranslateSigWithScope (IntPtr pAssemImport, IntPtr pbHashValue, UInt32 cbHashValue, ItemIdentifier import, IntPtr pbSigBlob, UInt32 cbSigBlob, IntPtr pAssemEmit, IMetaDataEmit emit, IntPtr pvTranslatedSig, UInt32 cbTranslatedSigMax);
+		void SetMethodImplFlags (UInt32 md, UInt32 dwImplFlags);
+		void SetFieldRVA (UInt32 fd, UInt32 ulRVA);
+		void Merge (ItemIdentifier pImport, IntPtr pHostMapToken, [MarshalAs (UnmanagedType.IUnknown)] Object pHandler);
+		void MergeEnd ();
 	}
 
 	internal struct RangeInfo
