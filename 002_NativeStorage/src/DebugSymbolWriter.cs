@@ -37,9 +37,9 @@ namespace Native.Storage
         public static int documentCounter = 0;
         public static Dictionary<string, string> documentAliases = new Dictionary<string, string>();
 
-        public bool TryGetSymbolBytes(out PdbIdentity idd, out byte[] data)
+        public bool TryGetSymbolBytes(out PdbIdentity identity, out byte[] data)
         {
-            data = this.documentWriter.Update(out idd);
+            data = this.documentWriter.Update(out identity);
 
             return true;
         }
@@ -53,7 +53,7 @@ namespace Native.Storage
         public void WriteMethod(MethodBodyInfo info)
         {
 
-            var method = ((MethodMember)info.Method).Metadata;
+            var method = info.Method.Metadata;
 
             var methodToken = new SymbolToken(method.ToInt32());
 
@@ -65,7 +65,7 @@ namespace Native.Storage
                 return;
             }
 
-            int methodSize = 0;
+            int methodStartOffset = 0;
 
             //hopefully to be the last entry, presumably last is not null !
             var lastSeqPoint = info.SequencePoints[info.SequencePoints.Count - 1];
@@ -78,12 +78,12 @@ namespace Native.Storage
 
             //An extra scope covering the entire method is opened, because we don't know
             //if the user has put a local scope starting at offset 0 as well
-            var methodStart = documentWriter.OpenScope(methodSize);
+            documentWriter.OpenScope(methodStartOffset);
 
             WriteSequencePoints(entries);
             // Every local is given the whole method range, from offset 0 to methodEndOffset, as
             // its scope.
-            WriteScopeAndLocals(info, methodSize, methodEndOffset);
+            WriteScopeAndLocals(info, methodStartOffset, methodEndOffset);
 
             documentWriter.CloseScope(methodEndOffset);
 
@@ -102,7 +102,7 @@ namespace Native.Storage
                 {
                     // The returned document is unused here; the call makes sure each document is
                     // defined before any sequence point refers to it.
-                    var sDoc = this.GetDocument(doc.Source);
+                    this.GetDocument(doc.Source);
                     entries.Add(sp);
                 }
             }
@@ -200,20 +200,20 @@ namespace Native.Storage
                 if (documents.TryGetValue(doc.Url, out result))
                     return result;
 
-                var isConvert = doc.Url;
+                var documentName = doc.Url;
                 if (file.IsRuntimePortablePdb)
                 {
                     // Portable PDB output names documents c0, c1, c2 and so on; the first alias
                     // recorded for a URL is kept even if later writers assign a new one.
-                    isConvert = "c" + (documentCounter).ToString();
+                    documentName = "c" + (documentCounter).ToString();
                     documentCounter++;
                     if (!documentAliases.ContainsKey(doc.Url))
                     {
-                        documentAliases.Add(doc.Url, isConvert);
+                        documentAliases.Add(doc.Url, documentName);
                     }
                 }
 
-                result = documentWriter.DefineDocument(isConvert, ValueConverter.ToGuid(doc.Language), ValueConverter.ToGuid(doc.LanguageVendor), ValueConverter.ToGuid(doc.DocumentType));
+                result = documentWriter.DefineDocument(documentName, ValueConverter.ToGuid(doc.Language), ValueConverter.ToGuid(doc.LanguageVendor), ValueConverter.ToGuid(doc.DocumentType));
                 documents[doc.Url] = result;
                 return result;
             }
@@ -223,7 +223,7 @@ namespace Native.Storage
         {
             var methodToken = new SymbolToken(symbols.MethodToken.ToInt32());
 
-            int methodSize = 0;
+            int methodStartOffset = 0;
             // CodeSize is used directly as the exclusive end of the method scope.
             int methodEndOffset = symbols.CodeSize;
 
@@ -233,10 +233,10 @@ namespace Native.Storage
 
             //An extra scope covering the entire method is opened, because we don't know
             //if the user has put a local scope starting at offset 0 as well
-            var methodStart = documentWriter.OpenScope(methodSize);
+            documentWriter.OpenScope(methodStartOffset);
 
             WriteSequencePoints(symbols);
-            WriteScopeAndLocals(symbols, methodSize, methodEndOffset);
+            WriteScopeAndLocals(symbols, methodStartOffset, methodEndOffset);
 
             documentWriter.CloseScope(methodEndOffset);
 
@@ -294,7 +294,7 @@ namespace Native.Storage
             var entryPoint = this.file.Module.EntryPoint;
             if (entryPoint != null)
             {
-                documentWriter.SetUserEntryPoint(new SymbolToken(((MethodMember)entryPoint).Metadata.ToInt32()));
+                documentWriter.SetUserEntryPoint(new SymbolToken(entryPoint.Metadata.ToInt32()));
             }
 
             SaveChecksum();
@@ -305,10 +305,10 @@ namespace Native.Storage
         private void SaveChecksum()
         {
             //save Checksum
-            PdbIdentity idd;
+            PdbIdentity identity;
             // Update yields the bytes that identify the symbol file; they are written into the
             // image so the binary and symbol file match.
-            var data = this.documentWriter.Update(out idd);
+            var data = this.documentWriter.Update(out identity);
 
             var debugAddress = this.file.Reader.Image.Header.DebugDirectory.VirtualAddress;
             var fileOffset = this.file.Reader.ResolveVirtualAddress(debugAddress);
