@@ -12,7 +12,7 @@ namespace App
 	internal sealed class StrongNameVerifier
 	{
 		[DllImport("mscoree.dll", EntryPoint = "StrongNameSignatureVerificationEx", CharSet = CharSet.Unicode)]
-		internal static extern bool StrongNameSignatureVerificationEx([MarshalAs(UnmanagedType.LPWStr)] string p0, [MarshalAs(UnmanagedType.U1)] bool p1, [MarshalAs(UnmanagedType.U1)] ref bool p2);
+		internal static extern bool StrongNameSignatureVerificationEx([MarshalAs(UnmanagedType.LPWStr)] string wszFilePath, [MarshalAs(UnmanagedType.U1)] bool fForceVerification, [MarshalAs(UnmanagedType.U1)] ref bool pfWasVerified);
 
 		private static bool IsMono()
 		{
@@ -21,15 +21,15 @@ namespace App
 
 		internal static void EnsureStrongName()
 		{
-			string text = "SjwKTGaLSLQ=";
+			string publicKeyToken = "SjwKTGaLSLQ=";
 			// Runtimes before 4 and Mono use the flat export. Version 4 and later go through the
 			// CLR hosting interfaces instead.
 			if (Environment.Version.Major < 4 || StrongNameVerifier.IsMono())
 			{
-				StrongNameVerifier.ValidateStrongName(text);
+				StrongNameVerifier.ValidateStrongName(publicKeyToken);
 				return;
 			}
-			StrongNameVerifier.NativeVerifier.VerifyNativeSignature(text);
+			StrongNameVerifier.NativeVerifier.VerifyNativeSignature(publicKeyToken);
 		}
 
 		/// <summary>
@@ -39,46 +39,46 @@ namespace App
 		internal static void ValidateStrongName(string publicKeyToken)
 		{
 			Exception ex = null;
-			bool flag = false;
+			bool verified = false;
 			try
 			{
 				// A null or empty token skips the key comparison, leaving only the signature
 				// check.
 				if (publicKeyToken != null && publicKeyToken.Length > 0)
 				{
-					byte[] array = Convert.FromBase64String(publicKeyToken);
-					if (array != null)
+					byte[] expectedToken = Convert.FromBase64String(publicKeyToken);
+					if (expectedToken != null)
 					{
-						byte[] publicKeyToken2 = Assembly.GetExecutingAssembly().GetName().GetPublicKeyToken();
+						byte[] actualToken = Assembly.GetExecutingAssembly().GetName().GetPublicKeyToken();
 						// Only as many bytes as the expected token holds are compared. If the
 						// assembly yields fewer token bytes, indexing throws and the check counts
 						// as failed.
-						for (int i = 0; i < array.Length; i++)
+						for (int i = 0; i < expectedToken.Length; i++)
 						{
-							if (array[i] != publicKeyToken2[i])
+							if (expectedToken[i] != actualToken[i])
 							{
 								throw new Exception("Public key mistmatch");
 							}
 						}
 					}
                 }
-                bool flag2 = false;
+                bool wasVerified = false;
                 string location = Assembly.GetExecutingAssembly().Location;
                 // An assembly loaded from bytes has no location and so no file to verify; it
                 // passes.
                 if (location == null || location.Length == 0)
                 {
-                    flag = true;
+                    verified = true;
                 }
                 else
                 {
                     // true forces verification. Both the return value and the out flag must be
                     // true.
-                    bool flag3 = StrongNameVerifier.StrongNameSignatureVerificationEx(location, true, ref flag2);
-                    flag = (flag2 && flag3);
-                    if (!flag)
+                    bool returned = StrongNameVerifier.StrongNameSignatureVerificationEx(location, true, ref wasVerified);
+                    verified = (wasVerified && returned);
+                    if (!verified)
                     {
-                        throw new Exception(string.Format("Verification via API failed. Verified = {0}, Return={1}, Location={2}", flag2, flag3, location));
+                        throw new Exception(string.Format("Verification via API failed. Verified = {0}, Return={1}, Location={2}", wasVerified, returned, location));
                     }
                 }
 			}
@@ -86,15 +86,15 @@ namespace App
 			{
 				ex = ex2;
 			}
-			// flag stays false whenever an exception left the try block.
-			if (!flag)
+			// verified stays false whenever an exception left the try block.
+			if (!verified)
 			{
-				string text = "Strong name validation for the assembly '" + Assembly.GetExecutingAssembly().GetName().Name + "'  failed. Assembly not strong-named or is tampered. ";
+				string message = "Strong name validation for the assembly '" + Assembly.GetExecutingAssembly().GetName().Name + "'  failed. Assembly not strong-named or is tampered. ";
 				if (ex != null)
 				{
-					text += ex.Message;
+					message += ex.Message;
 				}
-				throw new Exception(text);
+				throw new Exception(message);
 			}
 		}
 
@@ -132,19 +132,19 @@ namespace App
 			/// </summary>
 			internal static void VerifyNativeSignature(string publicKeyToken)
 			{
-				bool flag = false;
+				bool verified = false;
 				Exception ex = null;
 				try
 				{
 					if (publicKeyToken != null && publicKeyToken.Length > 0)
 					{
-						byte[] array = Convert.FromBase64String(publicKeyToken);
-						if (array != null)
+						byte[] expectedToken = Convert.FromBase64String(publicKeyToken);
+						if (expectedToken != null)
 						{
-							byte[] publicKeyToken2 = Assembly.GetExecutingAssembly().GetName().GetPublicKeyToken();
-							for (int i = 0; i < array.Length; i++)
+							byte[] actualToken = Assembly.GetExecutingAssembly().GetName().GetPublicKeyToken();
+							for (int i = 0; i < expectedToken.Length; i++)
 							{
-								if (array[i] != publicKeyToken2[i])
+								if (expectedToken[i] != actualToken[i])
 								{
 									throw new Exception("Public Key mistmatch");
 								}
@@ -154,12 +154,12 @@ namespace App
 					string location = Assembly.GetExecutingAssembly().Location;
 					if (location == null || location.Length == 0)
 					{
-						flag = true;
+						verified = true;
 					}
 					else
 					{
-						flag = StrongNameVerifier.NativeVerifier.VerifyStrongNameViaCLR(location);
-						if (!flag)
+						verified = StrongNameVerifier.NativeVerifier.VerifyStrongNameViaCLR(location);
+						if (!verified)
 						{
 							throw new Exception("Verification via API failed.");
 						}
@@ -169,14 +169,14 @@ namespace App
 				{
 					ex = ex2;
 				}
-				if (!flag)
+				if (!verified)
 				{
-					string text = "Strong name validation for the assembly '" + Assembly.GetExecutingAssembly().GetName().Name + "'  failed. Assembly not strong-named or is tampered. ";
+					string message = "Strong name validation for the assembly '" + Assembly.GetExecutingAssembly().GetName().Name + "'  failed. Assembly not strong-named or is tampered. ";
 					if (ex != null)
 					{
-						text += ex.Message;
+						message += ex.Message;
 					}
-					throw new Exception(text);
+					throw new Exception(message);
 				}
 			}
 
@@ -186,53 +186,53 @@ namespace App
             /// </summary>
             private static bool VerifyStrongNameViaCLR(string execPath)
             {
-                StrongNameVerifier.NativeVerifier.IRuntimeInfo clrmetaHost = null;
-                StrongNameVerifier.NativeVerifier.IRuntimeHost clrruntimeInfo = null;
-                StrongNameVerifier.NativeVerifier.IStrongNameHost clrstrongName = null;
+                StrongNameVerifier.NativeVerifier.ICLRMetaHost clrmetaHost = null;
+                StrongNameVerifier.NativeVerifier.ICLRRuntimeInfo clrruntimeInfo = null;
+                StrongNameVerifier.NativeVerifier.ICLRStrongName clrstrongName = null;
                 bool result;
                 try
                 {
                     IntPtr ptr = IntPtr.Zero;
-                    int num = StrongNameVerifier.NativeVerifier.CLRCreateInstance(ref StrongNameVerifier.NativeVerifier.CLSID_CLRMetaHost, ref StrongNameVerifier.NativeVerifier.IID_ICLRMetaHost, ref ptr);
-                    if (num != 0 || !(ptr != IntPtr.Zero))
+                    int hr = StrongNameVerifier.NativeVerifier.CLRCreateInstance(ref StrongNameVerifier.NativeVerifier.CLSID_CLRMetaHost, ref StrongNameVerifier.NativeVerifier.IID_ICLRMetaHost, ref ptr);
+                    if (hr != 0 || ptr == IntPtr.Zero)
                     {
                         result = false;
                     }
                     else
                     {
-                        clrmetaHost = (Marshal.GetObjectForIUnknown(ptr) as StrongNameVerifier.NativeVerifier.IRuntimeInfo);
+                        clrmetaHost = (Marshal.GetObjectForIUnknown(ptr) as StrongNameVerifier.NativeVerifier.ICLRMetaHost);
                         // The runtime callable wrapper holds its own reference, so the reference
                         // returned with the raw pointer is released at once.
-                        int num2 = Marshal.Release(ptr);
-                        string text = Environment.Version.ToString();
+                        Marshal.Release(ptr);
+                        string version = Environment.Version.ToString();
                         // "4.0.30319.42000" becomes "v4.0.30319", the version form passed to
                         // GetRuntime.
-                        text = "v" + text.Substring(0, text.LastIndexOf('.'));
+                        version = "v" + version.Substring(0, version.LastIndexOf('.'));
                         ptr = IntPtr.Zero;
-                        num = clrmetaHost.GetRuntime(text, ref StrongNameVerifier.NativeVerifier.IID_ICLRRuntimeInfo, out ptr);
-                        if (num != 0 || !(ptr != IntPtr.Zero))
+                        hr = clrmetaHost.GetRuntime(version, ref StrongNameVerifier.NativeVerifier.IID_ICLRRuntimeInfo, out ptr);
+                        if (hr != 0 || ptr == IntPtr.Zero)
                         {
                             result = false;
                         }
                         else
                         {
-                            clrruntimeInfo = (Marshal.GetObjectForIUnknown(ptr) as StrongNameVerifier.NativeVerifier.IRuntimeHost);
-                            int num3 = Marshal.Release(ptr);
+                            clrruntimeInfo = (Marshal.GetObjectForIUnknown(ptr) as StrongNameVerifier.NativeVerifier.ICLRRuntimeInfo);
+                            Marshal.Release(ptr);
                             ptr = IntPtr.Zero;
-                            num = clrruntimeInfo.GetStrongNameHost(ref StrongNameVerifier.NativeVerifier.CLSID_CLRStrongName, ref StrongNameVerifier.NativeVerifier.IID_ICLRStrongName, ref ptr);
-                            if (num != 0 || !(ptr != IntPtr.Zero))
+                            hr = clrruntimeInfo.GetInterface(ref StrongNameVerifier.NativeVerifier.CLSID_CLRStrongName, ref StrongNameVerifier.NativeVerifier.IID_ICLRStrongName, ref ptr);
+                            if (hr != 0 || ptr == IntPtr.Zero)
                             {
                                 result = false;
                             }
                             else
                             {
-                                clrstrongName = (Marshal.GetObjectForIUnknown(ptr) as StrongNameVerifier.NativeVerifier.IStrongNameHost);
-                                int num4 = Marshal.Release(ptr);
-                                byte b = 0;
+                                clrstrongName = (Marshal.GetObjectForIUnknown(ptr) as StrongNameVerifier.NativeVerifier.ICLRStrongName);
+                                Marshal.Release(ptr);
+                                byte wasVerified = 0;
                                 // 1 forces verification. Success needs S_OK and a nonzero
                                 // was-verified flag.
-                                num = clrstrongName.VerifyAssemblySignature(execPath, 1, ref b);
-                                result = (num == 0 && b != 0);
+                                hr = clrstrongName.VerifyAssemblySignature(execPath, 1, ref wasVerified);
+                                result = (hr == 0 && wasVerified != 0);
                             }
                         }
                     }
@@ -242,17 +242,17 @@ namespace App
                     // Released in the reverse order of acquisition.
                     if (clrstrongName != null)
                     {
-                        int num5 = Marshal.ReleaseComObject(clrstrongName);
+                        Marshal.ReleaseComObject(clrstrongName);
                         clrstrongName = null;
                     }
                     if (clrruntimeInfo != null)
                     {
-                        int num6 = Marshal.ReleaseComObject(clrruntimeInfo);
+                        Marshal.ReleaseComObject(clrruntimeInfo);
                         clrruntimeInfo = null;
                     }
                     if (clrmetaHost != null)
                     {
-                        int num7 = Marshal.ReleaseComObject(clrmetaHost);
+                        Marshal.ReleaseComObject(clrmetaHost);
                         clrmetaHost = null;
                     }
                 }
@@ -261,51 +261,51 @@ namespace App
 
 			/// <summary>
 			/// The placeholder methods keep vtable slots aligned. Removing or reordering any of
-			/// them moves GetStrongNameHost, so calls land on a different native method.
+			/// them moves GetInterface, so calls land on a different native method.
 			/// </summary>
 			[ComImport]
 			[InterfaceType(ComInterfaceType.InterfaceIsIUnknown)]
 			[Guid("BD39D1D2-BA2F-486a-89B0-B4B0CB466891")]
-			private interface IRuntimeHost
+			private interface ICLRRuntimeInfo
 			{
 				[PreserveSig]
-				int ReservedHostMethod01();
+				int ReservedRuntimeInfoMethod01();
 
 				[PreserveSig]
-				int ReservedHostMethod02();
+				int ReservedRuntimeInfoMethod02();
 
 				[PreserveSig]
-				int ReservedHostMethod03();
+				int ReservedRuntimeInfoMethod03();
 
 				[PreserveSig]
-				int ReservedHostMethod04();
+				int ReservedRuntimeInfoMethod04();
 
 				[PreserveSig]
-				int ReservedHostMethod05();
+				int ReservedRuntimeInfoMethod05();
 
 				[PreserveSig]
-				int ReservedHostMethod06();
+				int ReservedRuntimeInfoMethod06();
 
 				/// <summary>
 				/// Must stay the seventh slot.
 				/// </summary>
 				[PreserveSig]
-				int GetStrongNameHost(ref Guid CLSID, ref Guid IID, ref IntPtr ppv);
+				int GetInterface(ref Guid CLSID, ref Guid IID, ref IntPtr ppv);
 
 				[PreserveSig]
-				int ReservedHostMethod08();
+				int ReservedRuntimeInfoMethod08();
 
 				[PreserveSig]
-				int ReservedHostMethod09();
+				int ReservedRuntimeInfoMethod09();
 
 				[PreserveSig]
-				int ReservedHostMethod10();
+				int ReservedRuntimeInfoMethod10();
 
 				[PreserveSig]
-				int ReservedHostMethod11();
+				int ReservedRuntimeInfoMethod11();
 
 				[PreserveSig]
-				int ReservedHostMethod12();
+				int ReservedRuntimeInfoMethod12();
 			}
 
 			/// <summary>
@@ -314,7 +314,7 @@ namespace App
 			[ComImport]
 			[InterfaceType(ComInterfaceType.InterfaceIsIUnknown)]
 			[Guid("9FD93CCF-3280-4391-B3A9-96E1CDE77C8D")]
-			private interface IStrongNameHost
+			private interface ICLRStrongName
 			{
 				[PreserveSig]
 				int ReservedStrongNameMethod01();
@@ -398,7 +398,7 @@ namespace App
 			[ComImport]
 			[InterfaceType(ComInterfaceType.InterfaceIsIUnknown)]
 			[Guid("D332DB9E-B9B3-4125-8207-A14884F53216")]
-			private interface IRuntimeInfo
+			private interface ICLRMetaHost
 			{
 				/// <summary>
 				/// GetRuntime must stay the first slot after IUnknown.
@@ -407,22 +407,22 @@ namespace App
 				int GetRuntime([MarshalAs(UnmanagedType.LPWStr)] string pwzVersion, ref Guid refiid, out IntPtr ppRuntime);
 
 				[PreserveSig]
-				int GetVersionString([MarshalAs(UnmanagedType.LPWStr)] string pwzFilePath, [MarshalAs(UnmanagedType.LPWStr)][In][Out] StringBuilder pwzBuffer, ref uint pcchBuffer);
+				int GetVersionFromFile([MarshalAs(UnmanagedType.LPWStr)] string pwzFilePath, [MarshalAs(UnmanagedType.LPWStr)][In][Out] StringBuilder pwzBuffer, ref uint pcchBuffer);
 
 				[PreserveSig]
-				int ReservedRuntimeInfoMethod01();
+				int ReservedMetaHostMethod01();
 
 				[PreserveSig]
-				int ReservedRuntimeInfoMethod02();
+				int ReservedMetaHostMethod02();
 
 				[PreserveSig]
-				int ReservedRuntimeInfoMethod03();
+				int ReservedMetaHostMethod03();
 
 				[PreserveSig]
-				int ReservedRuntimeInfoMethod04();
+				int ReservedMetaHostMethod04();
 
 				[PreserveSig]
-				int ReservedRuntimeInfoMethod05();
+				int ReservedMetaHostMethod05();
 			}
 		}
 	}
