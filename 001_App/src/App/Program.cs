@@ -46,8 +46,7 @@ namespace App
                 FieldInfo fieldInfo = e.GetType().GetField(StringPool.DecodeString(1), BindingFlags.NonPublic | BindingFlags.Instance);
                 if (fieldInfo != null)
                 {
-                    int num = (int)fieldInfo.GetValue(e);
-                    return num;
+                    return (int)fieldInfo.GetValue(e);
                 }
                 return 1;
             }
