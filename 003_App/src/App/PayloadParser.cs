@@ -31,7 +31,7 @@ namespace App {
 			ref Int32 index)
 		{
 			PackedFlags flags = new PackedFlags();
-			flags.Flags = (FeatureFlags) (Int32) 
+			flags.Flags = (FeatureFlags) 
 				BitConverter.ToUInt32(data, 0);
 			index += 4;
 			return flags;

@@ -74,8 +74,7 @@ namespace LogicNP.CryptoObfuscator
             int dataIndex = 0;
             global::App.PackedFlags flags = global::App.PayloadParser.ReadHeader(data, ref dataIndex);
 
-            System.IO.Stream stream = null;
-            stream = new MemoryStream(data, dataIndex, data.Length - dataIndex, false);
+            System.IO.Stream stream = new MemoryStream(data, dataIndex, data.Length - dataIndex, false);
 
             if (flags.HasFlag(global::App.FeatureFlags.Write)) // DeflateStream
                 stream = new System.IO.Compression.DeflateStream(stream, System.IO.Compression.CompressionMode.Decompress);
@@ -118,7 +117,7 @@ namespace LogicNP.CryptoObfuscator
 			path = CombineWithin(path, projectid);
 			if (!Directory.Exists(path))
 			{
-				DirectoryInfo di = Directory.CreateDirectory(path);
+				Directory.CreateDirectory(path);
 			}
 
 			return CombineWithin(path, id);
@@ -177,7 +176,7 @@ namespace LogicNP.CryptoObfuscator
 			using (FileStream input = new FileStream(path, FileMode.Open, FileAccess.Read))
 			{
 				byte[] content = new byte[input.Length];
-				int read = input.Read(content, 0, content.Length);
+				input.Read(content, 0, content.Length);
 				
 				return Convert.ToBase64String(content);
 			}
@@ -266,7 +265,7 @@ namespace LogicNP.CryptoObfuscator
 
 			try
 			{
-				string path = GetReportPath(Guid.NewGuid().ToString(global::App.StringTable.GetString(38)) + global::App.StringTable.GetString(199), projectid);
+				string path = GetReportPath(Guid.NewGuid().ToString(global::App.StringTable.GetString(38)) + ReportExtension, projectid);
 				using (FileStream fs = new FileStream(path, FileMode.Create)) { }
 
 				File.Delete(path);
